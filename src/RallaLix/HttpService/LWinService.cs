@@ -28,6 +28,8 @@ namespace RallaLix.HttpService
         {
             this.components = new System.ComponentModel.Container();
             this.ServiceName = RallaLix.Model.Properties.Settings.Default.SERVICE_NAME;
+            this.CanPauseAndContinue = true;
+            this.CanShutdown = true;
         }
 
         protected override void Dispose(bool disposing)
@@ -55,7 +57,7 @@ namespace RallaLix.HttpService
         }
         protected override void OnStart(string[] args)
         {
-            RequestAdditionalTime(1000 * 60 * 1);
+            try { RequestAdditionalTime(1000 * 60 * 1); } catch (System.NotImplementedException) { }
             this.httpServer = new Server();
             this.httpServer.Start();
         }

@@ -32,12 +32,12 @@ namespace RallaLix.HttpService
                 bool insideFolder = IsInsideFolder(path);
                 if (insideFolder && Directory.Exists(path))
                 {
-                    if (File.Exists(path + "default.js"))
+                    if (File.Exists(path + "\\default.js"))
                         path += "\\default.js";
                     else
                     {
                         string defaultResult = "<script language=\"JavaScript\" type=\"text/javascript\">\r\n" +
-                            "ProductDescription = function ProductDescription\r\n" + "{\r\n " +
+                            "ProductDescription = function ProductDescription()\r\n" + "{\r\n " +
                             "return \"" + LeafResources.Resources.SERVICE_DESCRIPTION +
                             ", Version: " + RallaLix.Model.utils.Configuration.Instance.LeafRegistry.CurrentVersion +
                             "\";\r\n" + "};\r\n" + "ProductDescription();</script>";
@@ -327,10 +327,10 @@ namespace RallaLix.HttpService
         {
             try
             {
-                string root = Path.GetFullPath(string.IsNullOrEmpty(Folder) ? "\\" : Folder).TrimEnd('\\') + "\\";
+                string root = Path.GetFullPath(string.IsNullOrEmpty(Folder) ? "\\" : Folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 string full = Path.GetFullPath(path);
                 return full.StartsWith(root, StringComparison.OrdinalIgnoreCase)
-                    || (full.TrimEnd('\\') + "\\").Equals(root, StringComparison.OrdinalIgnoreCase);
+                    || (full.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).Equals(root, StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception)
             {

@@ -18,7 +18,7 @@ namespace RallaLix.HttpService
 
         public Server()
         {  
-            
+            keepalive = new KeepAliveMgr(this);
         }
 
         public override void OnResponse(HttpListenerRequest rq, HttpListenerResponse rp)
@@ -362,19 +362,23 @@ namespace RallaLix.HttpService
 
         private void InitSession(HttpListenerRequest rq, HttpListenerResponse rp)
         {
-            return;
- 
+            string session = keepalive.CreateSessionID();
+            keepalive.InitSession(session, GetTimeStamp(rq).Ticks);
+            rp.SetCookie(new Cookie(sessionId, session, "/"));
         }
 
        
         private bool ValidateSession(HttpListenerRequest rq, HttpListenerResponse rp)
         {
-            return true;
+            Cookie c = rq.Cookies[sessionId];
+            return c != null && keepalive.UpdateSession(c.Value, GetTimeStamp(rq).Ticks);
         }
 
         private void CloseSession(HttpListenerRequest rq, HttpListenerResponse rp)
         {
             Cookie c = rq.Cookies[sessionId];
+            if (c != null)
+                keepalive.RemoveSession(c.Value);
             Cookie newCookie = new Cookie(sessionId, "", "/", rq.Url.Host + ":" + rq.Url.Port);
             newCookie.Expired = true;
             rp.SetCookie(newCookie);
@@ -393,11 +397,14 @@ namespace RallaLix.HttpService
       
         public override System.Threading.Thread Start()
         {
+            keepalive.Start();
             return base.Start();
         }
 
         public override void Stop()
         {
+            keepalive.Stop();
+            keepalive.CleanupSessions();
             base.Stop();
         }
 

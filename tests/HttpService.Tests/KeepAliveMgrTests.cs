@@ -1,0 +1,32 @@
+using System;
+using RallaLix.HttpService.Utils;
+using Xunit;
+
+namespace HttpService.Tests
+{
+    public class KeepAliveMgrTests : IKeepAlive
+    {
+        private int logouts = 0;
+
+        public bool StartClient() { return true; }
+        public void StopClient() { }
+        public void LogoutClient() { logouts++; }
+
+        [Fact]
+        public void ExpiredSessionIsDroppedAndLogsTheClientOut()
+        {
+            KeepAliveMgr mgr = new KeepAliveMgr(this);
+            string live = mgr.CreateSessionID();
+            string expired = mgr.CreateSessionID();
+            mgr.InitSession(live, DateTime.Now.AddHours(1).Ticks);
+            mgr.InitSession(expired, DateTime.Now.AddSeconds(-1).Ticks);
+            Assert.False(mgr.UpdateSession(expired, DateTime.Now.AddHours(1).Ticks));
+            Assert.False(mgr.UpdateSession(expired, DateTime.Now.AddHours(1).Ticks));
+            Assert.True(mgr.ValidateSessions());
+            Assert.Equal(0, logouts);
+            mgr.RemoveSession(live);
+            Assert.False(mgr.ValidateSessions());
+            Assert.Equal(1, logouts);
+        }
+    }
+}

@@ -8,9 +8,9 @@ namespace HttpService.Tests
     {
         private int logouts = 0;
 
-        public bool StartClient() { return true; }
-        public void StopClient() { }
-        public void LogoutClient() { logouts++; }
+        bool IKeepAlive.StartClient() { return true; }
+        void IKeepAlive.StopClient() { }
+        void IKeepAlive.LogoutClient() { logouts++; }
 
         [Fact]
         public void ExpiredSessionIsDroppedAndLogsTheClientOut()

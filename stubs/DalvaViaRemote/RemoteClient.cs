@@ -30,7 +30,6 @@ namespace DalvaViaRemote
         private List<Drive> drives = new List<Drive>();
         private Dictionary<string, RSyncJob> jobs = new Dictionary<string, RSyncJob>();
 
-        public bool IsRunning { get; private set; }
         public string LoggedInUser { get; private set; }
 
         public void Start()
@@ -44,13 +43,11 @@ namespace DalvaViaRemote
                 passwords[parts[0]] = parts[1];
                 devices[parts[0]] = parts.Skip(2).Select(p => p.Split('=')).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : string.Empty);
             }
-            IsRunning = true;
         }
 
         public void Stop()
         {
             LogOut();
-            IsRunning = false;
         }
 
         public bool LogIn(string user, string password)

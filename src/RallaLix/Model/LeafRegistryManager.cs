@@ -25,7 +25,10 @@ namespace RallaLix.Model
         private string GetValue(string name)
         {
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(leafKey))
-                return key == null || key.GetValue(name) == null ? null : key.GetValue(name).ToString();
+            {
+                object value = key == null ? null : key.GetValue(name);
+                return value == null ? null : value.ToString();
+            }
         }
     }
 }

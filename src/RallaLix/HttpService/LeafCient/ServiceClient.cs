@@ -55,7 +55,7 @@ namespace RallaLix.HttpService.LeafCient
 
         public bool IsReady()
         {
-            return client != null && client.IsRunning;
+            return client != null;
         }
 
         public bool LogInAsync(string userid, string pwd)

@@ -204,6 +204,15 @@ namespace HttpService.Tests
         }
 
         [Fact]
+        public void StopEndsTheListeningThread()
+        {
+            Server other = new Server();
+            System.Threading.Thread thread = other.Start();
+            other.Stop();
+            Assert.True(thread.Join(5000));
+        }
+
+        [Fact]
         public void PathOutsideTheFolderIsRefused()
         {
             MethodInfo isInside = typeof(Server).GetMethod("IsInsideFolder", BindingFlags.NonPublic | BindingFlags.Instance);

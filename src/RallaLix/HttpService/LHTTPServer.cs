@@ -40,6 +40,7 @@ namespace RallaLix.HttpService
 
         public virtual void Stop()
         {
+            listener.Stop();
             listener.Close();
         }
 

@@ -88,6 +88,8 @@ namespace HttpService.Tests
         public void GetInfoGivesTheVersion()
         {
             Assert.Equal("{\"version\":\"1.0.0.0\"}", Call("getinfo.js"));
+            string setCookie;
+            Assert.StartsWith("jasonCallback({meta: {code: 200,", Get(port, "getinfo.js?jasonCallback=cb()", null, out setCookie));
         }
 
         [Fact]

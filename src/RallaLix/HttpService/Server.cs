@@ -26,7 +26,7 @@ namespace RallaLix.HttpService
             string url = rq.Url.LocalPath.Replace("/", "\\");
             string path = Folder + url;
             NameValueCollection values = HttpUtility.ParseQueryString(rq.Url.Query);
-            string jasonCallback = !string.IsNullOrEmpty(values["jasonCallback"]) ? values["jasonCallback"] : "jasonCallback"; 
+            string jasonCallback = System.Text.RegularExpressions.Regex.IsMatch(values["jasonCallback"] ?? "", @"^[A-Za-z_$][A-Za-z0-9_$.]*\z") ? values["jasonCallback"] : "jasonCallback"; 
             try
             {
                 bool insideFolder = IsInsideFolder(path);

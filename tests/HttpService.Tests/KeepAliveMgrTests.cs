@@ -28,5 +28,24 @@ namespace HttpService.Tests
             Assert.False(mgr.ValidateSessions());
             Assert.Equal(1, logouts);
         }
+
+        [Fact]
+        public void SessionClosedWhileARequestRenewsItGivesNoErrorAndStaysClosed()
+        {
+            KeepAliveMgr mgr = new KeepAliveMgr(this);
+            long later = DateTime.Now.AddHours(1).Ticks;
+            System.Threading.Thread closer = new System.Threading.Thread(() =>
+            {
+                for (int i = 0; i < 1000000; i++)
+                {
+                    mgr.InitSession("s", later);
+                    mgr.RemoveSession("s");
+                }
+            });
+            closer.Start();
+            while (closer.IsAlive)
+                mgr.UpdateSession("s", later);
+            Assert.False(mgr.UpdateSession("s", later));
+        }
     }
 }

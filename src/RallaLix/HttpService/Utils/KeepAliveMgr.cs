@@ -58,9 +58,9 @@ namespace RallaLix.HttpService.Utils
 
         public string CreateSessionID()
         {            
-            RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider();
             byte[] sessionid = new byte[sessionIdLen];
-            rng.GetBytes(sessionid);
+            using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
+                rng.GetBytes(sessionid);
             return StringUtils.FromByteArrayToX2(sessionid);
             
         }
@@ -76,9 +76,9 @@ namespace RallaLix.HttpService.Utils
 
         public void RemoveSession(string session)
         {
-            if (sessions.ContainsKey(session))
+            lock (syncObject)
             {
-                lock (syncObject)
+                if (sessions.ContainsKey(session))
                 {
                     sessions.Remove(session);
                 }
@@ -88,19 +88,25 @@ namespace RallaLix.HttpService.Utils
 
         public bool UpdateSession(string session, long timestamp)
         {
-            if (!sessions.ContainsKey(session))
-                return false;
-            return ValidateSession(session, timestamp);
+            lock (syncObject)
+            {
+                if (!sessions.ContainsKey(session))
+                    return false;
+                return ValidateSession(session, timestamp);
+            }
            
         }
 
         public bool ValidateSessions()
         {
             bool isAlive = false;
-            Dictionary<string, long> sessionsCopy = new Dictionary<string, long>(sessions);
-            foreach (KeyValuePair<string, long> item in sessionsCopy)
-                if (ValidateSession(item.Key, item.Value))
-                    isAlive = true;
+            lock (syncObject)
+            {
+                Dictionary<string, long> sessionsCopy = new Dictionary<string, long>(sessions);
+                foreach (KeyValuePair<string, long> item in sessionsCopy)
+                    if (ValidateSession(item.Key, item.Value))
+                        isAlive = true;
+            }
             if (!isAlive)
                 ((IKeepAlive)owner).LogoutClient();
             return isAlive;
@@ -114,6 +120,7 @@ namespace RallaLix.HttpService.Utils
             }
         }
 
+        // Callers hold syncObject.
         private bool ValidateSession(string session, long timestamp)
         {
             long lastTimestamp = sessions[session];

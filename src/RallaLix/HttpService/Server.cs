@@ -55,7 +55,7 @@ namespace RallaLix.HttpService
                     RegistryKey rk = Registry.ClassesRoot.OpenSubKey(content, true);
                     string contentType = null;
                     if (rk != null)
-                        contentType = (string)rk.GetValue("Content Type");
+                        using (rk) contentType = (string)rk.GetValue("Content Type");
                     else
                         contentType = LeafServiceUtils.GetMimeType(content);
                     if (!string.IsNullOrEmpty(contentType))
@@ -308,7 +308,7 @@ namespace RallaLix.HttpService
                 WriteInfoToLog(string.Format("When running http request: \"{0}\" server has threw exception - {1}", rq.RawUrl, e.Message));
                 Header(rp, (int)HttpStatusCode.InternalServerError);
                 Cookie(rq, rp);
-                Body(rq, rp, jasonCallback, values, "\"" + e.Message + "\"", (int)HttpStatusCode.InternalServerError);
+                Body(rq, rp, jasonCallback, values, HttpUtility.JavaScriptStringEncode(e.Message, true), (int)HttpStatusCode.InternalServerError);
             }
             finally
             {
@@ -379,7 +379,7 @@ namespace RallaLix.HttpService
             Cookie c = rq.Cookies[sessionId];
             if (c != null)
                 keepalive.RemoveSession(c.Value);
-            Cookie newCookie = new Cookie(sessionId, "", "/", rq.Url.Host + ":" + rq.Url.Port);
+            Cookie newCookie = new Cookie(sessionId, "", "/");
             newCookie.Expired = true;
             rp.SetCookie(newCookie);
             

@@ -29,13 +29,13 @@ namespace RallaLix.HttpService.Utils
                     if (Settings.Default.HTTPS_PORT > -1)
                         httpsPort = Settings.Default.HTTPS_PORT;
 
-                    httpsPort = Convert.ToInt32(LeafRegistryManager.Instance.HTTPSPort);
+                    httpsPort = Convert.ToInt32(LeafRegistryManager.Instance.HTTPSPort ?? httpsPort.ToString());
                 }
                 else
                     WriteInfoToLog(Model.Properties.Settings.Default.SERVICE_NAME, string.Format("Directory {0} doesn't exist.", httpDir));
             }
             catch (Exception e)
-            { WriteInfoToLog(Model.Properties.Settings.Default.SERVICE_NAME, e.Message); }
+            { WriteInfoToLog(Model.Properties.Settings.Default.SERVICE_NAME, "{0}", e.Message); }
         }
 
 

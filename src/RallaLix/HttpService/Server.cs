@@ -108,7 +108,7 @@ namespace RallaLix.HttpService
                                 Header(rp, (int)HttpStatusCode.OK);
                                 if (ValidateSession(rq, rp))
                                     Cookie(rq, rp);
-                                Body(rq, rp, jasonCallback, values, LeafServiceUtils.GerVersion(RallaLix.Model.utils.Configuration.Instance.LeafRegistry.CurrentVersion), (int)HttpStatusCode.OK);
+                                Body(rq, rp, jasonCallback, values, LeafServiceUtils.GetVersion(RallaLix.Model.utils.Configuration.Instance.LeafRegistry.CurrentVersion), (int)HttpStatusCode.OK);
                                 break;
                             case "isloggedin.js":
                                 StartClient();

@@ -24,7 +24,7 @@ namespace RallaLix.HttpService.Utils
             return code == 456 ? "Login Failed" : HttpWorkerRequest.GetStatusDescription(code);
         }
 
-        public static string GerVersion(string version)
+        public static string GetVersion(string version)
         {
             return new JavaScriptSerializer().Serialize(new { version = version });
         }

@@ -51,13 +51,13 @@ namespace RallaLix.HttpService
                 }
                 if (insideFolder && File.Exists(path))
                 {
-                    string content = Path.GetExtension(path);
-                    RegistryKey rk = Registry.ClassesRoot.OpenSubKey(content, true);
+                    string extension = Path.GetExtension(path);
+                    RegistryKey rk = Registry.ClassesRoot.OpenSubKey(extension, true);
                     string contentType = null;
                     if (rk != null)
                         using (rk) contentType = (string)rk.GetValue("Content Type");
                     else
-                        contentType = LeafServiceUtils.GetMimeType(content);
+                        contentType = LeafServiceUtils.GetMimeType(extension);
                     if (!string.IsNullOrEmpty(contentType))
                         Header(rp, (int)HttpStatusCode.OK, contentType);
                     else
@@ -352,9 +352,9 @@ namespace RallaLix.HttpService
                 rp.SetCookie(c);
         }
 
-        private void Body(HttpListenerRequest rq, HttpListenerResponse rp, string commandName, NameValueCollection args, string result, int errorcode)
+        private void Body(HttpListenerRequest rq, HttpListenerResponse rp, string callbackName, NameValueCollection args, string result, int errorcode)
         {
-            string strout = commandName + "({meta: {" + LeafServiceUtils.GetMeta(errorcode) + "}, args: {}, result: " + result + ", func: function(args){alert(args);}})";
+            string strout = callbackName + "({meta: {" + LeafServiceUtils.GetMeta(errorcode) + "}, args: {}, result: " + result + ", func: function(args){alert(args);}})";
             byte[] buf = System.Text.Encoding.UTF8.GetBytes(strout);
 
             rp.OutputStream.Write(buf, 0, buf.Length);

@@ -127,10 +127,7 @@ namespace RallaLix.HttpService.Utils
             DateTime timeValue = new DateTime(lastTimestamp);
             if (timeValue < DateTime.Now)
             {
-                lock (syncObject)
-                {
-                    sessions.Remove(session);
-                }
+                sessions.Remove(session);
                 return false;
             }
             sessions[session] = timestamp;
